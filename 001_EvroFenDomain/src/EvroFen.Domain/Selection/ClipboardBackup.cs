@@ -1,0 +1,3 @@
+namespace EvroFen.Domain.Selection;
+
+public sealed record ClipboardBackup(ClipboardState State, object? Payload);

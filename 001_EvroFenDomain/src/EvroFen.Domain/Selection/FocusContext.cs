@@ -1,0 +1,3 @@
+namespace EvroFen.Domain.Selection;
+
+public readonly record struct FocusContext(long Window, long Control);
