@@ -33,9 +33,9 @@ public sealed record SessionOptions
     /// <summary>The bindings a new session starts with.</summary>
     public static IReadOnlyList<HotkeyBinding> DefaultHotkeys { get; } =
     [
-        new HotkeyBinding(new KeyChord(VirtualKey.Pause, KeyModifiers.None), HotkeyAction.ConvertLastWord),
-        new HotkeyBinding(new KeyChord(VirtualKey.Pause, KeyModifiers.Shift), HotkeyAction.ConvertSelection),
-        new HotkeyBinding(new KeyChord(VirtualKey.Pause, KeyModifiers.Alt), HotkeyAction.InvertCase),
-        new HotkeyBinding(new KeyChord(VirtualKey.Scroll, KeyModifiers.Alt), HotkeyAction.Transliterate),
+        new HotkeyBinding(new KeyChord(VirtualKeys.Pause, KeyModifiers.None), HotkeyAction.ConvertLastWord),
+        new HotkeyBinding(new KeyChord(VirtualKeys.Pause, KeyModifiers.Shift), HotkeyAction.ConvertSelection),
+        new HotkeyBinding(new KeyChord(VirtualKeys.Pause, KeyModifiers.Alt), HotkeyAction.InvertCase),
+        new HotkeyBinding(new KeyChord(VirtualKeys.Scroll, KeyModifiers.Alt), HotkeyAction.Transliterate),
     ];
 }

@@ -11,7 +11,7 @@ public interface ICyrillicContext
     double Value { get; }
 
     /// <summary>Takes a recognized Cyrillic word into the context.</summary>
-    void Observe(CyrillicWord word, bool endsSentence, DetectionPolicy policy);
+    void Observe(CyrillicWord? word, bool endsSentence, DetectionPolicy policy);
 
     /// <summary>Clears the context, as if the line had just started.</summary>
     void EndSentence(DetectionPolicy policy);

@@ -16,8 +16,8 @@ public static class KeyNames
         Add('\t', "Tab");
         Add(VirtualKeys.Clear, "Clear");
         Add(VirtualKeys.Return, "Return", "Enter");
-        Add(VirtualKeys.ShiftKey, "ShiftKey");
-        Add(VirtualKeys.ControlKey, "ControlKey");
+        Add(VirtualKeys.Shift, "ShiftKey");
+        Add(VirtualKeys.Control, "ControlKey");
         Add(VirtualKeys.Menu, "Menu");
         Add(VirtualKeys.Pause, "Pause");
         Add(VirtualKeys.Capital, "Capital", "CapsLock");
@@ -39,8 +39,8 @@ public static class KeyNames
             Add(VirtualKeys.Key0 + index, "D" + index, index.ToString(CultureInfo.InvariantCulture));
         }
         for (char c = 'A'; c <= 'Z'; c++) Add(c, c.ToString());
-        Add(VirtualKeys.LeftWindows, "LWin");
-        Add(VirtualKeys.RightWindows, "RWin");
+        Add(VirtualKeys.LWin, "LWin");
+        Add(VirtualKeys.RWin, "RWin");
         Add(VirtualKeys.Apps, "Apps");
         for (int index = 0; index <= 9; index++)
         {
@@ -58,12 +58,12 @@ public static class KeyNames
         }
         Add(VirtualKeys.NumLock, "NumLock");
         Add(VirtualKeys.Scroll, "Scroll", "ScrollLock");
-        Add(VirtualKeys.LeftShift, "LeftShift");
-        Add(VirtualKeys.RightShift, "RightShift");
-        Add(VirtualKeys.LeftControl, "LeftCtrl");
-        Add(VirtualKeys.RightControl, "RightCtrl");
-        Add(VirtualKeys.LeftMenu, "LeftAlt");
-        Add(VirtualKeys.RightMenu, "RightAlt");
+        Add(VirtualKeys.LShift, "LeftShift");
+        Add(VirtualKeys.RShift, "RightShift");
+        Add(VirtualKeys.LControl, "LeftCtrl");
+        Add(VirtualKeys.RControl, "RightCtrl");
+        Add(VirtualKeys.LMenu, "LeftAlt");
+        Add(VirtualKeys.RMenu, "RightAlt");
         Add(VirtualKeys.OemSemicolon, "Oem1", "OemSemicolon");
         Add(VirtualKeys.OemPlus, "OemPlus");
         Add(VirtualKeys.OemComma, "OemComma");

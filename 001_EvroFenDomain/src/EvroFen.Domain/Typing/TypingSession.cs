@@ -467,7 +467,7 @@ public sealed class TypingSession
                 new SwitchLayout(target),
                 new TypeText(deleted, right + tail),
                 new PlaySound(SwitchCue(target)),
-                new ReportCorrection(new Correction(wrong, right, target, IsAutomatic: true, IsUndo: false))
+                new ReportCorrection(new Correction(wrong, right, target, Automatic: true, Undo: false))
             };
             if (Layouts.IsCyrillic(target)) _lastCyrillic = target;
             Observe(converted, correctedSeparator, hardSeparator);
@@ -676,7 +676,7 @@ public sealed class TypingSession
         effects.Add(new TypeText(deleted, rightBefore + Layouts.Render(flipped) + Layouts.Render(flippedTrail)));
         effects.Add(new PlaySound(SoundCue.Manual));
         effects.Add(new ReportCorrection(new Correction(wrong, right, target,
-            IsAutomatic: false, IsUndo: automatic)));
+            Automatic: false, Undo: automatic)));
 
         _autoPrefix = [];
         if (inCurrentWord)

@@ -212,7 +212,18 @@ public sealed class LanguageModel
     /// одной правкой. Окончательно расстояние проверяет <see cref="IsOneEdit"/>.
     /// Индекс строится лениво, один раз на каждый порог частоты.
     /// </remarks>
-    public IReadOnlyList<string> FrequentNeighbors(string word, double minFrequency, bool keyboard = false)
+    public IReadOnlyList<string> FrequentNeighbors(string word, double minFrequency, bool keyboard = false) =>
+        FrequentNeighbors(word, () => IndexFor(minFrequency), keyboard);
+
+    /// <summary>
+    /// Whether a word of at least <paramref name="minFrequency"/> is one edit away, as
+    /// <see cref="FrequentNeighbors(string, double, bool)"/> defines it. It runs on the keyboard hook's path, so it
+    /// never waits for a warm-up build: while that index is still being built, the answer is false.
+    /// </summary>
+    public bool HasFrequentNeighbor(string word, double minFrequency, bool keyboard) =>
+        FrequentNeighbors(word, () => IndexForHook(minFrequency), keyboard).Count > 0;
+
+    private List<string> FrequentNeighbors(string word, Func<FrequentIndex?> indexOf, bool keyboard)
     {
         var w = Normalize(word);
         var result = new List<string>();
@@ -226,7 +237,7 @@ public sealed class LanguageModel
         if (w.Length == 0 || w.Length > MaxNeighborSearchLength || !IsInAlphabet(w))
             return result;
 
-        var index = IndexFor(minFrequency);
+        if (indexOf() is not { } index) return result;
         if (index.Deletions.TryGetValue(w, out var longer))
             foreach (var candidate in longer)
                 Consider(candidate);
