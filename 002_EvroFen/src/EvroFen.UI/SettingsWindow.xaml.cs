@@ -198,7 +198,7 @@ public partial class SettingsWindow : Window
         box.HotkeyChanged += hk =>
         {
             set(_settings.Hotkeys, hk?.ToString() ?? "");
-            _settings.NotifyChanged(save: true);
+            _settings.NotifyChanged(userInitiated: true);
         };
     }
 
@@ -206,7 +206,7 @@ public partial class SettingsWindow : Window
     {
         _settings.Hotkeys = new HotkeySettings();
         _settings.DoubleShift = false;
-        _settings.NotifyChanged(save: true);
+        _settings.NotifyChanged(userInitiated: true);
     }
 
     private void RefreshCheatSheet()
@@ -356,7 +356,7 @@ public partial class SettingsWindow : Window
         foreach (string word in WordInput.Text.Split(new[] { ' ', ',', ';' }, StringSplitOptions.RemoveEmptyEntries))
             changed |= _settings.AddException(word);
         WordInput.Clear();
-        if (changed) _settings.NotifyChanged(save: true);
+        if (changed) _settings.NotifyChanged(userInitiated: true);
     }
 
     private void RefreshWords()
@@ -373,7 +373,7 @@ public partial class SettingsWindow : Window
             remove.Click += (s, _) =>
             {
                 _settings.Exceptions.Remove((string)((Button)s!).Tag);
-                _settings.NotifyChanged(save: true);
+                _settings.NotifyChanged(userInitiated: true);
             };
             panel.Children.Add(remove);
             var chip = new Border { Child = panel };
@@ -454,7 +454,7 @@ public partial class SettingsWindow : Window
             var toggle = new CheckBox { IsChecked = setting.Enabled, VerticalAlignment = VerticalAlignment.Center };
             toggle.SetResourceReference(StyleProperty, "ToggleSwitch");
             AutomationProperties.SetName(toggle, name.Text);
-            toggle.Click += (_, _) => { setting.Enabled = toggle.IsChecked == true; _settings.NotifyChanged(save: true); };
+            toggle.Click += (_, _) => { setting.Enabled = toggle.IsChecked == true; _settings.NotifyChanged(userInitiated: true); };
             Grid.SetColumn(toggle, 4);
             row.Children.Add(toggle);
 
@@ -506,7 +506,7 @@ public partial class SettingsWindow : Window
         LayoutPairSetting moved = entries[from];
         entries.RemoveAt(from);
         entries.Insert(to, moved);
-        _settings.NotifyChanged(save: true);
+        _settings.NotifyChanged(userInitiated: true);
     }
 
     private void AddApp_Click(object sender, RoutedEventArgs e) => AddApp(AppInput.Text);
@@ -526,7 +526,7 @@ public partial class SettingsWindow : Window
         AppInput.Clear();
         if (name.Length == 0 || _settings.ExcludedApps.Contains(name, StringComparer.OrdinalIgnoreCase)) return;
         _settings.ExcludedApps.Add(name);
-        _settings.NotifyChanged(save: true);
+        _settings.NotifyChanged(userInitiated: true);
     }
 
     private void RefreshApps()
@@ -564,7 +564,7 @@ public partial class SettingsWindow : Window
             remove.Click += (s, _) =>
             {
                 _settings.ExcludedApps.Remove((string)((Button)s!).Tag);
-                _settings.NotifyChanged(save: true);
+                _settings.NotifyChanged(userInitiated: true);
             };
             Grid.SetColumn(remove, 2);
             grid.Children.Add(remove);

@@ -15,7 +15,7 @@ internal static class Loc
     private static readonly Dictionary<Lang, Dictionary<string, string>> Cache = [];
     private static System.Windows.ResourceDictionary? _resources;
 
-    public static Lang Current { get; private set; } = Resolve(UiLanguage.Auto);
+    public static Lang Current { get; private set; } = Resolve(UiLanguage.System);
 
     /// <summary>Raised after the active language changes.</summary>
     public static event Action? Changed;

@@ -84,9 +84,9 @@ internal sealed class SettingsViewModel : INotifyPropertyChanged, IDisposable
 
     // ---- UI language ----
     public bool LangSystem { get => _s.Language == UiLanguage.System; set { if (value) Set(() => _s.Language = UiLanguage.System); } }
-    public bool LangEn { get => _s.Language == UiLanguage.English; set { if (value) Set(() => _s.Language = UiLanguage.English); } }
-    public bool LangUk { get => _s.Language == UiLanguage.Ukrainian; set { if (value) Set(() => _s.Language = UiLanguage.Ukrainian); } }
-    public bool LangRu { get => _s.Language == UiLanguage.Russian; set { if (value) Set(() => _s.Language = UiLanguage.Russian); } }
+    public bool LangEn { get => _s.Language == UiLanguage.En; set { if (value) Set(() => _s.Language = UiLanguage.En); } }
+    public bool LangUk { get => _s.Language == UiLanguage.Uk; set { if (value) Set(() => _s.Language = UiLanguage.Uk); } }
+    public bool LangRu { get => _s.Language == UiLanguage.Ru; set { if (value) Set(() => _s.Language = UiLanguage.Ru); } }
 
     // ---- Live header ----
     public string StatusTitle => _s.Enabled ? (_s.AutoSwitch ? Loc.T("Status.Title.Active") : Loc.T("Status.Title.AutoOff")) : Loc.T("Status.Title.Paused");
