@@ -265,7 +265,7 @@ public partial class SettingsWindow : Window
 
         foreach (string word in PlaygroundInput.Text.Split((char[]?)null, StringSplitOptions.RemoveEmptyEntries).Take(12))
         {
-            Lang lang = Layouts.DetectDirection(word)?.Source ?? Lang.English;
+            Lang lang = Layouts.DetectDirection(word)?.From ?? Lang.En;
             var strokes = new List<KeyStroke>();
             bool observable = true;
             foreach (char c in word)
@@ -279,7 +279,7 @@ public partial class SettingsWindow : Window
                 continue;
             }
 
-            Lang[] others = _switcher?.Languages.ToArray() ?? [Lang.English, Lang.Russian];
+            Lang[] others = _switcher?.Languages.ToArray() ?? [Lang.En, Lang.Ru];
             var verdict = LayoutDetector.WithBuiltInModels(_settings.CurrentPolicy(), others)
                 .WithPairs(_settings.CurrentPairs())
                 .Evaluate(strokes, _settings.IsException);

@@ -17,6 +17,9 @@ internal static class Loc
 
     public static Lang Current { get; private set; } = Resolve(UiLanguage.System);
 
+    /// <summary>While set, <see cref="T"/> returns pseudo-localized text, accented and bracketed, so untranslated text stands out.</summary>
+    public static bool UsePseudo { get; set; }
+
     /// <summary>Raised after the active language changes.</summary>
     public static event Action? Changed;
 
@@ -64,6 +67,11 @@ internal static class Loc
             !Strings(Lang.En).TryGetValue(key, out text))
         {
             text = key;
+        }
+
+        if (UsePseudo)
+        {
+            text = "[" + string.Concat(text.Select(c => "aeiouAEIOU".IndexOf(c) is var i and >= 0 ? "áéíóúÁÉÍÓÚ"[i] : c)) + "]";
         }
 
         return args.Length == 0 ? text : string.Format(System.Globalization.CultureInfo.CurrentCulture, text, args);

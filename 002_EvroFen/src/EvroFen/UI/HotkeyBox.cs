@@ -165,7 +165,7 @@ internal sealed class HotkeyBox : Border
         if (vk == 0)
             return;
 
-        var chord = new KeyChord(vk, mods);
+        var chord = new KeyChord(vk, (KeyModifiers)mods);
         if (!HotkeyRules.IsAllowed(chord))
         {
             ShowError(Loc.T("HotkeyBox.NeedModifier"));
@@ -219,7 +219,7 @@ internal sealed class HotkeyBox : Border
         if (_recording)
         {
             var mods = CurrentModifiers();
-            foreach (var part in KeyNames.ModifierParts(mods))
+            foreach (var part in KeyNames.ModifierParts((KeyModifiers)mods))
                 _keys.Children.Add(Keycap(part));
             _keys.Children.Add(Label(mods == ModifierKeys.None ? Loc.T("HotkeyBox.Press") : "…", "TextSecondary"));
             return;
