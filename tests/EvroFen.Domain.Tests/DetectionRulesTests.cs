@@ -57,6 +57,7 @@ public sealed class DetectionRulesTests
     public void OneLetterWordsTypedInTheWrongLayoutGoAlongWithTheNextWord()
     {
         Assert.Equal("я привет ", new Typist(Lang.En).Type("z ghbdtn ").ToString());
+        Assert.Equal("y привет ", new Typist(Lang.En).Type("y ghbdtn ").ToString());
         Assert.Equal("a ghbdtn ", new Typist(Lang.En, new SessionOptions { AutoSwitch = false }).Type("a ghbdtn ").ToString());
         Assert.Equal("a привет ", new Typist(Lang.En).Type("a ghbdtn ").ToString());
     }

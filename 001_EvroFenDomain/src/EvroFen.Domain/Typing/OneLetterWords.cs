@@ -13,7 +13,7 @@ public static class OneLetterWords
         letter.Length == 1 && (lang switch
         {
             Lang.En => "ai",
-            Lang.Ru => "авиносуяк",
+            Lang.Ru => "авикосуя",
             _ => "авзійоуя",
         }).Contains(char.ToLowerInvariant(letter[0]));
 }
