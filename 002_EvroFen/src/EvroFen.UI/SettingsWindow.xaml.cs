@@ -138,6 +138,7 @@ public partial class SettingsWindow : Window
     {
         Version v = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version ?? new Version(1, 0);
         AboutVersion.Text = Loc.T("About.Version", $"{v.Major}.{v.Minor}.{v.Build}");
+        VersionText.Text = AboutVersion.Text;
     }
 
     private void OnLanguageChanged()

@@ -29,6 +29,7 @@ internal sealed class TrayButton : IDisposable
     {
         _store = store;
         _settings = store.Current;
+        // The Switcher posts to this thread's context, which WPF installs only once Application.Run starts.
         if (SynchronizationContext.Current is null)
             SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext(Dispatcher.CurrentDispatcher));
         Switcher = new Switcher(_settings, _layouts, sounds, clipboard);
