@@ -5,23 +5,23 @@ using EvroFen.Native;
 namespace EvroFen;
 
 /// <summary>
-/// The clipboard work of the selection conversion, retried while another program holds the clipboard: backing it
-/// up and restoring it, reading and writing text, and waiting until it is free.
+/// The clipboard work of the selection conversion, retried while another program holds the clipboard (Windows
+/// Forms' clipboard calls retry by themselves): backing it up and restoring it, reading and writing text, and waiting
+/// until it is free.
 /// </summary>
 internal sealed class ClipboardWorker
 {
     /// <summary>The format with which password managers mark what no clipboard tool should read.</summary>
     private const string SensitiveFormat = "ExcludeClipboardContentFromMonitorProcessing";
 
-    private const int Attempts = 10;
     private const int RetryMs = 30;
     private const int FreeTimeoutMs = 1000;
 
     public long Sequence => NativeMethods.GetClipboardSequenceNumber();
 
-    public async Task<ClipboardBackup> BackupAsync()
+    public Task<ClipboardBackup> BackupAsync()
     {
-        var copy = await RetryAsync(() =>
+        var copy = Try(() =>
         {
             var data = System.Windows.Forms.Clipboard.GetDataObject();
             if (data is null) return new ClipboardBackup(ClipboardState.Empty, null);
@@ -33,18 +33,18 @@ internal sealed class ClipboardWorker
             }
             return new ClipboardBackup(saved.GetFormats().Length == 0 ? ClipboardState.Empty : ClipboardState.Readable, saved);
         });
-        return copy ?? new ClipboardBackup(ClipboardState.Unreadable, null);
+        return Task.FromResult(copy ?? new ClipboardBackup(ClipboardState.Unreadable, null));
     }
 
-    public async Task<string> ReadTextAsync() =>
-        await RetryAsync(() => System.Windows.Forms.Clipboard.ContainsText() ? System.Windows.Forms.Clipboard.GetText() : "") ?? "";
+    public Task<string> ReadTextAsync() =>
+        Task.FromResult(Try(() => System.Windows.Forms.Clipboard.ContainsText() ? System.Windows.Forms.Clipboard.GetText() : "") ?? "");
 
-    public async Task<bool> WriteTextAsync(string text) =>
-        await RetryAsync<object>(() =>
+    public Task<bool> WriteTextAsync(string text) =>
+        Task.FromResult(Try<object>(() =>
         {
             System.Windows.Forms.Clipboard.SetDataObject(text, true);
             return text;
-        }) is not null;
+        }) is not null);
 
     public async Task<bool> WaitFreeAsync()
     {
@@ -56,10 +56,10 @@ internal sealed class ClipboardWorker
         return false;
     }
 
-    public async Task RestoreAsync(ClipboardBackup backup)
+    public Task RestoreAsync(ClipboardBackup backup)
     {
-        if (backup.State is ClipboardState.Sensitive or ClipboardState.Unreadable) return;
-        await RetryAsync<object>(() =>
+        if (backup.State is ClipboardState.Sensitive or ClipboardState.Unreadable) return Task.CompletedTask;
+        Try<object>(() =>
         {
             if (backup.Payload is System.Windows.Forms.DataObject saved && backup.State == ClipboardState.Readable)
                 System.Windows.Forms.Clipboard.SetDataObject(saved, true);
@@ -67,26 +67,20 @@ internal sealed class ClipboardWorker
                 System.Windows.Forms.Clipboard.Clear();
             return backup;
         });
+        return Task.CompletedTask;
     }
 
-    /// <summary>Runs a clipboard call again while the clipboard is held elsewhere; null when it never got through.</summary>
-    private static async Task<T?> RetryAsync<T>(Func<T> action) where T : class
+    /// <summary>Runs a clipboard call; null when the clipboard stayed busy through its own retries.</summary>
+    private static T? Try<T>(Func<T> action) where T : class
     {
-        for (var attempt = 1; ; attempt++)
+        try
         {
-            try
-            {
-                return action();
-            }
-            catch (ExternalException) when (attempt < Attempts)
-            {
-                await Task.Delay(RetryMs);
-            }
-            catch (ExternalException ex)
-            {
-                Log.Info("The clipboard stays busy: " + ex.Message);
-                return null;
-            }
+            return action();
+        }
+        catch (ExternalException ex)
+        {
+            Log.Info("The clipboard stays busy: " + ex.Message);
+            return null;
         }
     }
 }
