@@ -25,7 +25,7 @@ internal sealed class LayoutManager
     {
         if (KeyboardLayoutId.Preferred(InstalledLayouts(), lang, KlidOf) is not { } hkl) return;
         var hwnd = GetForegroundWindow();
-        PostMessage(hwnd, WM_INPUTLANGCHANGEREQUEST, 0, (nint)hkl);
+        PostMessage(hwnd, WM_INPUTLANGCHANGEREQUEST, 0, (nint)(int)hkl);
         _forced = lang;
         for (var waited = 0; waited < ms && LayoutOf(hwnd) != hkl; waited += 5)
             Thread.Sleep(5);
