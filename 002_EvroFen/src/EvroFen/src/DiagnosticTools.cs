@@ -20,6 +20,7 @@ internal static class DiagnosticTools
     public static void ApplyEnvironment()
     {
         if (!NativeMethods.AttachConsole(NativeMethods.ATTACH_PARENT_PROCESS)) return;
+        Console.OutputEncoding = System.Text.Encoding.UTF8;
         Console.SetOut(new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true });
     }
 
