@@ -47,7 +47,7 @@ public sealed class SettingsTests : IDisposable
     }
 
     [Fact]
-    public void AnOutsideEditIsReloadedAndTheProgramsOwnSaveIsNot()
+    public void AnOutsideEditIsReloadedTheProgramsOwnSaveIsNotAndABrokenEditIsKept()
     {
         var file = new SettingsFile(_folder);
         file.Save(new Settings(), userChange: true);
@@ -60,6 +60,8 @@ public sealed class SettingsTests : IDisposable
 
         File.WriteAllText(FilePath, "[");
         Assert.NotNull(file.ReadForReload().Error);
+        file.Save(reloaded!, userChange: false);
+        Assert.Equal("[", File.ReadAllText(FilePath));
     }
 
     [Fact]

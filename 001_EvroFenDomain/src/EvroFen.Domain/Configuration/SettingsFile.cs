@@ -80,10 +80,9 @@ public sealed class SettingsFile(string folder)
         }
         if (text == _lastText) return (null, null);
         var (settings, error) = Parse(text);
-        if (settings is null) return (null, error);
         _lastText = text;
-        _defaulted = false;
-        return (settings, null);
+        _defaulted = settings is null;
+        return (settings, error);
     }
 
     /// <summary>Reads a settings file, such as an exported one.</summary>
