@@ -1,3 +1,4 @@
+using System.Reflection;
 using System.Text.Json;
 using System.Text.RegularExpressions;
 using EvroFen.Domain.Configuration;
@@ -5,7 +6,7 @@ using EvroFen.Domain.Detection;
 
 namespace EvroFen.Domain.Tests;
 
-/// <summary>The program's three interface languages hold every text its code asks for.</summary>
+/// <summary>The program's three interface languages, built into it, hold every text its code asks for.</summary>
 public sealed class InterfaceStringsTests
 {
     private static string Program(string path)
@@ -33,8 +34,14 @@ public sealed class InterfaceStringsTests
         }
     }
 
-    private static Dictionary<string, string> Strings(string language) =>
-        JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(Program($"src/EvroFen/Localization/strings.{language}.json")))!;
+    /// <summary>The strings as the built program holds them, under the names Loc reads.</summary>
+    private static Dictionary<string, string> Strings(string language)
+    {
+        var configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent!.Name;
+        using var stream = Assembly.LoadFrom(Program($"bin/{configuration}/net10.0-windows/EvroFen.dll"))
+            .GetManifestResourceStream($"EvroFen.Localization.strings.{language}.json");
+        return JsonSerializer.Deserialize<Dictionary<string, string>>(stream!)!;
+    }
 
     private static string Placeholders(string text) => string.Join(",", Regex.Matches(text, "\\{\\d\\}").Select(m => m.Value).Order());
 }
