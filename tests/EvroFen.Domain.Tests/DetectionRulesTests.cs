@@ -63,6 +63,13 @@ public sealed class DetectionRulesTests
     }
 
     [Fact]
+    public void AnOpeningQuoteGoesAlongOnlyWhileItIsStillTyped()
+    {
+        Assert.Equal("\"привет ", new Typist(Lang.En).Type("@ghbdtn ").ToString());
+        Assert.Equal("hi привет ", new Typist(Lang.En).Type("hi @").Press(VirtualKeys.Back).Type("ghbdtn ").ToString());
+    }
+
+    [Fact]
     public void AFrequentWordOneKeyAwayIsANeighbor()
     {
         var model = LanguageModel.Create(Lang.En, [("hello", 50), ("world", 50)]);

@@ -554,6 +554,7 @@ public sealed class TypingSession
         {
             // Deleting backwards goes into the carried punctuation and on into the word that just ended
             _trailing.RemoveAt(_trailing.Count - 1);
+            if (_leading.Count > 0) _leading.RemoveAt(_leading.Count - 1);
             if (_trailing.Count == 0 && _lastWord is not null)
             {
                 _current = _lastWord;
