@@ -47,6 +47,7 @@ public sealed class SelectionTests
     [InlineData(SelectionAction.InvertCase, "Hello World", "hELLO wORLD")]
     [InlineData(SelectionAction.Transliterate, "Щука и ёж", "Shchuka i yozh")]
     [InlineData(SelectionAction.Transliterate, "privet", "привет")]
+    [InlineData(SelectionAction.Transliterate, "буква Ь", "bukva ")]
     public async Task TheSelectionIsTransformedAndTheClipboardPutBack(SelectionAction action, string selected, string expected)
     {
         var host = new FieldHost(selected);

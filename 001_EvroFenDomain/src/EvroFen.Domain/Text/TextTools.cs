@@ -56,7 +56,7 @@ public static class TextTools
                 sb.Append(c);
                 continue;
             }
-            if (char.IsUpper(c))
+            if (char.IsUpper(c) && latin.Length > 0)
                 latin = IsUpperAt(text, i - 1) || IsUpperAt(text, i + 1)
                     ? latin.ToUpperInvariant()
                     : char.ToUpperInvariant(latin[0]) + latin[1..];
