@@ -46,7 +46,7 @@ public sealed class SelectionTests
     [InlineData(SelectionAction.ConvertLayout, "(ghbdtn)", "(привет)")]
     [InlineData(SelectionAction.InvertCase, "Hello World", "hELLO wORLD")]
     [InlineData(SelectionAction.Transliterate, "Щука и ёж", "Shchuka i yozh")]
-    [InlineData(SelectionAction.Transliterate, "privet", "привет")]
+    [InlineData(SelectionAction.Transliterate, "privet xorosho", "привет хорошо")]
     [InlineData(SelectionAction.Transliterate, "буква Ь", "bukva ")]
     public async Task TheSelectionIsTransformedAndTheClipboardPutBack(SelectionAction action, string selected, string expected)
     {
