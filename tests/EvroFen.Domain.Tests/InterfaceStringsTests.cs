@@ -13,13 +13,13 @@ public sealed class InterfaceStringsTests
     {
         var dir = new DirectoryInfo(AppContext.BaseDirectory);
         while (!File.Exists(Path.Combine(dir.FullName, "EvroFen.sln"))) dir = dir.Parent!;
-        return Path.Combine(dir.FullName, "002_EvroFen", path);
+        return Path.Combine(dir.FullName, "src", "EvroFen", path);
     }
 
     [Fact]
     public void EveryKeyTheCodeAsksForIsInAllThreeLanguagesWithItsPlaceholders()
     {
-        var asked = Directory.EnumerateFiles(Program("src"), "*.cs", SearchOption.AllDirectories)
+        var asked = Directory.EnumerateFiles(Program(""), "*.cs", SearchOption.AllDirectories)
             .SelectMany(file => Regex.Matches(File.ReadAllText(file), "Loc\\.T\\(\"([^\"]+\\.[A-Za-z]+)\"").Select(m => m.Groups[1].Value))
             .Concat(["HotkeyBox.Tip", "Key.Space", "Layout.En", "Layout.Ru", "Layout.Uk", "Tray.State.Active", "Tray.State.AutoOff", "Tray.State.Disabled"])
             .Concat(Enum.GetNames<Rank>().Select(r => "Rank." + r))
