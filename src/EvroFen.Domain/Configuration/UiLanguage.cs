@@ -1,5 +1,3 @@
-using EvroFen.Domain.Detection;
-
 namespace EvroFen.Domain.Configuration;
 
 /// <summary>
