@@ -13,7 +13,7 @@ public static class KeyNames
         // vk, canonical wire name, extra accepted aliases
         Add(VirtualKeys.Cancel, "Cancel", "Break");
         Add(VirtualKeys.Back, "Back", "Backspace");
-        Add('\t', "Tab");
+        Add(VirtualKeys.Tab, "Tab");
         Add(VirtualKeys.Clear, "Clear");
         Add(VirtualKeys.Return, "Return", "Enter");
         Add(VirtualKeys.Shift, "ShiftKey");
@@ -22,7 +22,7 @@ public static class KeyNames
         Add(VirtualKeys.Pause, "Pause");
         Add(VirtualKeys.Capital, "Capital", "CapsLock");
         Add(VirtualKeys.Escape, "Escape", "Esc");
-        Add(' ', "Space");
+        Add(VirtualKeys.Space, "Space");
         Add(VirtualKeys.Prior, "PageUp", "Prior");
         Add(VirtualKeys.Next, "PageDown", "Next");
         Add(VirtualKeys.End, "End");

@@ -305,11 +305,11 @@ public sealed class TypingSession
 
         switch (vk)
         {
-            case 8: Backspace(); return Reaction.Pass;
-            case 9: // Tab – the word ends
-            case 13: // Enter
+            case VirtualKeys.Back: Backspace(); return Reaction.Pass;
+            case VirtualKeys.Tab: // the word ends
+            case VirtualKeys.Return:
                 var reaction = EndWord(separator: null,
-                    hardSeparator: vk == 13 ? "\n" : "\t");
+                    hardSeparator: vk == VirtualKeys.Return ? "\n" : "\t");
                 Reset();
                 return reaction;
         }
@@ -395,7 +395,7 @@ public sealed class TypingSession
     /// </summary>
     private void TrackPasswordTyping(KeyEvent e)
     {
-        if (VirtualKeys.IsShift(e.Vk) || VirtualKeys.IsNonShiftModifier(e.Vk) || e.Vk == 8) return;
+        if (VirtualKeys.IsShift(e.Vk) || VirtualKeys.IsNonShiftModifier(e.Vk) || e.Vk == VirtualKeys.Back) return;
         var hasShift = e.Modifiers.HasFlag(KeyModifiers.Shift);
         _passwordWordInProgress = (e.Modifiers & ~KeyModifiers.Shift) == 0
                                   && e.Layout is { } layout
@@ -417,7 +417,7 @@ public sealed class TypingSession
             // An empty line or two spaces in a row don't end the sentence
             if (EndsSentence(separator, hardSeparator)) CyrillicContext.EndSentence(Detector.Policy);
             // The opening marks of the next word, as typed; a space or a hard separator drops them.
-            if (separator is not { } mark || mark.Vk == 32) _leading = [];
+            if (separator is not { } mark || mark.Vk == VirtualKeys.Space) _leading = [];
             else if (_leading.Count < MaxLeading) _leading.Add(mark);
             else _leading = [];
 
@@ -448,7 +448,7 @@ public sealed class TypingSession
         if (verdict.Convert && verdict.Target is { } target && Options.IsLayoutAvailable(target))
         {
             var converted = word.Select(k => k.In(target)).ToList();
-            var correctedSeparator = separator is null ? null : separator.Value.Vk == 32 ? separator : separator.Value.In(target);
+            var correctedSeparator = separator is null ? null : separator.Value.Vk == VirtualKeys.Space ? separator : separator.Value.In(target);
             var tail = correctedSeparator?.Render()?.ToString() ?? hardSeparator ?? "";
 
             // One-letter words typed in the wrong layout just before go along; failing that,
@@ -528,7 +528,7 @@ public sealed class TypingSession
     {
         if (c.Word is not [{ } typed] || typed.Lang != layout) return false;
         // Only one or two spaces after it.
-        if (c.Trailing.Count is < 1 or > 2 || c.Trailing.Any(k => k.Vk != 32)) return false;
+        if (c.Trailing.Count is < 1 or > 2 || c.Trailing.Any(k => k.Vk != VirtualKeys.Space)) return false;
         // A letter that is no word in its own layout, but one in the target layout
         var one = Layouts.Render(c.Word);
         var two = Layouts.Render(c.Word.Select(k => k.In(target)));
@@ -659,7 +659,7 @@ public sealed class TypingSession
 
         var converted = word[0].Lang;
         var flipped = word.Select(k => k.In(target)).ToList();
-        var flippedTrail = trailing.Select(k => k.Vk == 32 ? k : k.In(target)).ToList();
+        var flippedTrail = trailing.Select(k => k.Vk == VirtualKeys.Space ? k : k.In(target)).ToList();
 
         if (Layouts.IsCyrillic(target)) _lastCyrillic = target;
 
