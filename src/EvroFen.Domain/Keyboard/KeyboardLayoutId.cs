@@ -57,14 +57,14 @@ namespace EvroFen.Domain.Keyboard
                 Lang.Ru => 0x0419_0419u,
                 _ => 0x0422_0422u,
             };
-            uint? placeholder = null;
+            uint? fallback = null;
             foreach (var candidate in installed)
             {
                 if (candidate == exact) return candidate;
-                if (placeholder is null && Classify(candidate, klidOfLayoutId) == lang)
-                    placeholder = candidate;
+                if (fallback is null && Classify(candidate, klidOfLayoutId) == lang)
+                    fallback = candidate;
             }
-            return placeholder;
+            return fallback;
         }
     }
 }
