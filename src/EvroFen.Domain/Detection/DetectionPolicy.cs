@@ -1,7 +1,7 @@
 namespace EvroFen.Domain.Detection;
 
-/// 行判定的口径（docs/detection.md §5.5）：内置档位 → For(sensitivity,…) → 用户覆盖
-/// → 预设。Default 就是预设。
+/// The thresholds a word is judged by: built-in levels → For(sensitivity,…) → user overrides
+/// → preset. Default is the preset.
 public sealed record DetectionPolicy(
     double KnownRatio,
     double MinShortFrequency,
@@ -11,30 +11,30 @@ public sealed record DetectionPolicy(
     int MinWordLength,
     double TrimmedKnownRatio,
     double InteriorPunctuationPenalty,
-    // —— 西里尔口径（§5.4.6）：null 即不单独定值（跟随 Margin）——
-    // 表单孤立与整体词频之间的差值地板
+    // —— Cyrillic thresholds: null means no value of its own (it follows Margin) ——
+    // the floor of the score difference between the two Cyrillic readings
     double? CyrillicMargin = null,
-    // 上下文证据的权重系数
+    // the weight of the context evidence
     double CyrillicContextWeight = 1.0,
-    // 表单孤立作为上下文证据计入总分时乘以的系数（§5.4.8.2）
+    // the factor on the context evidence when it tilts a comparison of two known words
     double CyrillicContextKnownWeight = 1.5,
-    // 上下文证据的封顶值
+    // the cap on the context evidence
     double CyrillicEvidenceLimit = 4.0,
-    // 组内每向外一格保留的比例
+    // the share of the context kept from one word to the next
     double CyrillicContextDecay = 0.8,
-    // 句子边界的衰减（句子无关性）
+    // the decay at a sentence boundary (sentences are independent)
     double CyrillicSentenceDecay = 0.25,
-    // 近词校正口径
+    // near-word correction thresholds
     int NearWordMinLength = 3,
     int NearWordMaxLength = 20,
     double NearWordMinFrequency = 1e-5,
     bool NearWordKeyboard = true) {
 
-    /// 未单独定值时跟随 Margin。
+    /// Follows Margin when not set on its own.
     public double EffectiveCyrillicMargin => CyrillicMargin ?? Margin;
 
-    /// 在相邻两档（较深入段、较浅段）之间按位置插值。两段之间怎么插值
-    /// 见 docs/detection.md 附录 A.2、§5.5。
+    /// Interpolates by position between the two adjacent levels (the deeper and the shallower one):
+    /// the ratios geometrically, the rest linearly.
     public static DetectionPolicy For(Sensitivity sensitivity, bool fixShortWords, double caution = 0.0) {
         var position = Math.Clamp(Position(sensitivity) + caution, -1.0, 1.0);
         (double Margin, double Known, double Threshold, double Rarity) deep, shallow;
@@ -55,31 +55,31 @@ public sealed record DetectionPolicy(
             GoodThreshold: Linear(deep.Threshold, shallow.Threshold, t),
             Margin: Linear(deep.Margin, shallow.Margin, t),
             MinWordLength: fixShortWords ? 2 : 3,
-            // 内部标点扣分不随档位变——这一项在修复侧另有口径（C.6.1）
+            // the interior punctuation penalty does not change with the level
             TrimmedKnownRatio: Geometric(deep.Rarity, shallow.Rarity, t),
             InteriorPunctuationPenalty: 0.5,
-            // 西里尔口径（§5.4.6、附录 A.5）
-            CyrillicMargin: null, // 见 A.5.4b：留作 Advanced 覆盖
-            // 上下文证据不随档位变（与 MinWordLength 同口径）
+            // Cyrillic thresholds
+            CyrillicMargin: null, // left for an advanced override
+            // the context evidence does not change with the level
             CyrillicContextWeight: 1.0,
-            CyrillicContextKnownWeight: 1.5, // 见 A.5.7
+            CyrillicContextKnownWeight: 1.5,
             CyrillicEvidenceLimit: 4.0,
-            CyrillicContextDecay: 0.8, // 见 A.5.8
+            CyrillicContextDecay: 0.8,
             CyrillicSentenceDecay: 0.25,
-            NearWordMinLength: 3, // 极值压缩实测 A.5.6 把 2 拒于门外
+            NearWordMinLength: 3, // two-letter words are left out, as measured
             NearWordMaxLength: 20,
             NearWordMinFrequency: 1e-5,
             NearWordKeyboard: true);
     }
 
-    /// 档位在 [-1, 1] 上的位置。
+    /// The level's position on [-1, 1].
     static double Position(Sensitivity sensitivity) => sensitivity switch {
         Sensitivity.Careful => 1,
         Sensitivity.Bold => -1,
         _ => 0,
     };
 
-    /// 档位原值（docs/detection.md §5.5）。
+    /// The levels' own values.
     static (double Margin, double Known, double Threshold, double Rarity) Levels(Sensitivity sensitivity) => sensitivity switch {
         Sensitivity.Careful => (1.3, 400.0, -3.6, 3.0),
         Sensitivity.Bold => (0.6, 60.0, -4.3, 1.2),

@@ -2,23 +2,23 @@ using EvroFen.Domain.Keyboard;
 
 namespace EvroFen.Domain.Detection;
 
-/// 键盘近键（docs/detection.md §5.4.9.4 / 附录 A.5.6）：<b>键盘几何，不是词表数据</b>。
-/// 只用于口径 NearWordKeyboard 打开时的近词校正。
+/// Neighbouring keys: <b>keyboard geometry, not word-list data</b>.
+/// Used only by the near-word correction, while NearWordKeyboard is on.
 ///
-/// 排取值是各语言布局的排，列取值是它们共享的 QWERTY 列号。
+/// The rows are those of each language's layout; the columns are the QWERTY column numbers they share.
 public static class KeyNeighbors {
-    // QWERTY 的三排字母键，下标即列号
+    // The three rows of QWERTY letter keys; the index is the column number
     static readonly string[] Rows = [
         "qwertyuiop[]",
         "asdfghjkl;'",
         "zxcvbnm,./",
     ];
 
-    // 语言 + 键 → 近键串。
-    // 缓存：每个 Lang 至多建一次。
+    // Language + key → the neighbouring keys.
+    // A cache: built at most once for each Lang.
     static readonly Dictionary<Keyboard.Lang, Dictionary<char, string>> Cache = [];
 
-    /// 字母在给定布局下的近键串；不在键盘上则为空串。
+    /// The letters next to a letter in the given layout; empty when it is not on the keyboard.
     public static string Of(char letter, Keyboard.Lang lang) {
         lock (Cache) {
             if (!Cache.TryGetValue(lang, out var map))
@@ -31,7 +31,8 @@ public static class KeyNeighbors {
         var map = new Dictionary<char, string>();
         for (var r = 0; r < Rows.Length; r++)
             for (var c = 0; c < Rows[r].Length; c++) {
-                // 近键：同排左右、上一排同列与右一列、下一排左一列与同列（QWERTY 逐排右移半格）
+                // Neighbours: left and right in the row, the same and the next column in the row above, the previous
+                // and the same column in the row below (each QWERTY row is shifted half a key to the right)
                 var keys = new List<char>();
                 Add(r, c - 1);
                 Add(r, c + 1);
