@@ -16,10 +16,10 @@ public static class KeyNeighbors {
 
     // Language + key → the neighbouring keys.
     // A cache: built at most once for each Lang.
-    static readonly Dictionary<Keyboard.Lang, Dictionary<char, string>> Cache = [];
+    static readonly Dictionary<Lang, Dictionary<char, string>> Cache = [];
 
     /// The letters next to a letter in the given layout; empty when it is not on the keyboard.
-    public static string Of(char letter, Keyboard.Lang lang) {
+    public static string Of(char letter, Lang lang) {
         lock (Cache) {
             if (!Cache.TryGetValue(lang, out var map))
                 Cache[lang] = map = Build(lang);
@@ -27,7 +27,7 @@ public static class KeyNeighbors {
         }
     }
 
-    static Dictionary<char, string> Build(Keyboard.Lang lang) {
+    static Dictionary<char, string> Build(Lang lang) {
         var map = new Dictionary<char, string>();
         for (var r = 0; r < Rows.Length; r++)
             for (var c = 0; c < Rows[r].Length; c++) {
@@ -53,7 +53,7 @@ public static class KeyNeighbors {
         return map;
     }
 
-    static char? Letter(char usLabel, Keyboard.Lang lang) =>
+    static char? Letter(char usLabel, Lang lang) =>
         Layouts.TryGetKey(usLabel, Lang.En, out var key, out _)
             ? Layouts.Render(key, false, false, lang)
             : null;
