@@ -1,7 +1,7 @@
 namespace EvroFen;
 
 /// <summary>
-/// The visual state of the tray icon (tray/README.md).
+/// The visual state of the tray icon.
 /// </summary>
 internal enum TrayState
 {
