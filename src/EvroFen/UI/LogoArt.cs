@@ -22,7 +22,7 @@ internal static class LogoArt
     /// <summary>The chosen concept.</summary>
     public const LogoConcept Current = LogoConcept.Lens;
 
-    public static DrawingImage Create(bool compact = false) => Create(LogoConcept.Lens, compact);
+    public static DrawingImage Create(bool compact = false) => Create(Current, compact);
 
     public static DrawingImage Create(LogoConcept concept, bool compact)
     {
