@@ -1,17 +1,17 @@
 namespace EvroFen.UI;
 
-/// <summary>The four candidate logo concepts offered through the About window.</summary>
+/// <summary>The four candidate logo concepts <see cref="LogoArt"/> draws; <see cref="LogoArt.Current"/> is the chosen one.</summary>
 internal enum LogoConcept
 {
-    /// <summary>A keycap that switches between "ё" and "Ё".</summary>
+    /// <summary>A keycap with "Q" and the red letter "Й".</summary>
     Keycap,
 
-    /// <summary>A magnifying glass that reveals a "Ё" cut out of the shape.</summary>
+    /// <summary>A keycap with "Q", and a magnifying glass with "Й" in its lens over the cap's lower right.</summary>
     Lens,
 
-    /// <summary>The shape with a forked tail and a raised lower-corner pin; the pin carries color.</summary>
+    /// <summary>Four small keycaps as toes above a larger pad cap carrying "Й".</summary>
     Paw,
 
-    /// <summary>A small monochrome film mark whose grid curves and lifts toward the right.</summary>
+    /// <summary>A keycap with a swept dark quiff over its top edge.</summary>
     Quiff,
 }
