@@ -28,7 +28,7 @@ internal sealed class SettingsViewModel : INotifyPropertyChanged, IDisposable
     private void Raise(params string[] names) { foreach (var n in names) PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(n)); }
     private void Set(Action apply, [CallerMemberName] string? name = null) { apply(); _s.NotifyChanged(true); }
 
-    // ---- Детекція ----
+    // ---- Detection ----
     public bool Enabled { get => _s.Enabled; set => Set(() => _s.Enabled = value); }
     public bool AutoSwitch { get => _s.AutoSwitch; set => Set(() => _s.AutoSwitch = value); }
     public bool ShowHints { get => _s.ShowHints; set => Set(() => _s.ShowHints = value); }
