@@ -70,6 +70,18 @@ public sealed class DetectionRulesTests
     }
 
     [Fact]
+    public void AFewIdleMinutesEndTheSentenceOnceAndHalfAnHourForgetsIt()
+    {
+        var typist = new Typist(Lang.Uk, installed: [Lang.En, Lang.Ru, Lang.Uk]).Type("привіт ");
+        var context = typist.Session.CyrillicContext.Value;
+        Assert.NotEqual(0, context);
+        typist.Wait(180_000).TapShift().TapShift();
+        Assert.Equal(context * 0.25, typist.Session.CyrillicContext.Value);
+        typist.Wait(3_600_000).TapShift();
+        Assert.Equal(0, typist.Session.CyrillicContext.Value);
+    }
+
+    [Fact]
     public void AFrequentWordOneKeyAwayIsANeighbor()
     {
         var model = LanguageModel.Create(Lang.En, [("hello", 50), ("world", 50)]);

@@ -55,6 +55,13 @@ internal sealed class Typist
         return this;
     }
 
+    /// <summary>Time passes with no key pressed.</summary>
+    public Typist Wait(long ms)
+    {
+        _now += ms;
+        return this;
+    }
+
     /// <summary>A lone tap of the Shift key.</summary>
     public Typist TapShift()
     {

@@ -65,7 +65,7 @@ public sealed class TypingSession
     /// undo button don't follow you across windows at all, but the sentence does, so each
     /// window gets its own and comes back when the user does.
     /// </summary>
-    private readonly Dictionary<long, (ICyrillicContext Context, long? LastWordAt)> _windowContexts = new();
+    private readonly Dictionary<long, (ICyrillicContext Context, long? LastWordAt, bool Weakened)> _windowContexts = new();
     private readonly List<long> _windowOrder = new();
     private const int MaxWindowContexts = 32;
     private long? _window;
@@ -81,6 +81,7 @@ public sealed class TypingSession
 
     private long _now;
     private long? _lastWordAt;
+    private bool _weakened;
 
     /// <summary>
     /// A sentence is ended after two minutes without a word; after half an hour away
@@ -94,9 +95,16 @@ public sealed class TypingSession
         if (_lastWordAt is not { } last) return;
         var idle = _now - last;
         if (idle <= WeakenAfterMs) return;
-        if (idle > ForgetAfterMs) CyrillicContext = _contextFactory();
-        else CyrillicContext.EndSentence(Detector.Policy);
-        _lastWordAt = null;
+        if (idle > ForgetAfterMs)
+        {
+            CyrillicContext = _contextFactory();
+            _lastWordAt = null;
+        }
+        else if (!_weakened)
+        {
+            CyrillicContext.EndSentence(Detector.Policy);
+            _weakened = true;
+        }
     }
 
     /// <summary>
@@ -147,7 +155,7 @@ public sealed class TypingSession
         if (_window == window) return;
         if (_window is { } previous)
         {
-            _windowContexts[previous] = (CyrillicContext, _lastWordAt);
+            _windowContexts[previous] = (CyrillicContext, _lastWordAt, _weakened);
             _windowOrder.Remove(previous);
             _windowOrder.Add(previous);
             if (_windowOrder.Count > MaxWindowContexts)
@@ -162,6 +170,7 @@ public sealed class TypingSession
         {
             CyrillicContext = saved.Context;
             _lastWordAt = saved.LastWordAt;
+            _weakened = saved.Weakened;
             return;
         }
         CyrillicContext = _contextFactory();
@@ -498,6 +507,7 @@ public sealed class TypingSession
         CyrillicContext.Observe(Detector.DescribeCyrillic(word), EndsSentence(separator, hardSeparator),
             Detector.Policy);
         _lastWordAt = _now;
+        _weakened = false;
     }
 
     private static bool EndsSentence(KeyStroke? separator, string? hardSeparator) =>
