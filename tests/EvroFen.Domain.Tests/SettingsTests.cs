@@ -42,6 +42,11 @@ public sealed class SettingsTests : IDisposable
         Assert.Equal(Json(new Settings()), Json(broken.Settings));
         file.Save(broken.Settings, userChange: false);
         Assert.Equal("{ \"Enabled\": tru", File.ReadAllText(FilePath));
+        var locked = new SettingsFile(_folder);
+        using (File.Open(FilePath, FileMode.Open, FileAccess.Read, FileShare.None))
+            Assert.Equal(SettingsLoadStatus.Defaulted, locked.Load().Status);
+        locked.Save(new Settings(), userChange: false);
+        Assert.Equal("{ \"Enabled\": tru", File.ReadAllText(FilePath));
         file.Save(broken.Settings, userChange: true);
         Assert.Equal(SettingsLoadStatus.Loaded, new SettingsFile(_folder).Load().Status);
     }

@@ -45,7 +45,15 @@ public sealed class SettingsFile(string folder)
     public SettingsLoadResult Load()
     {
         if (!File.Exists(_path)) return new(new Settings(), SettingsLoadStatus.Missing, null);
-        _lastText = File.ReadAllText(_path);
+        try
+        {
+            _lastText = File.ReadAllText(_path);
+        }
+        catch (IOException ex)
+        {
+            _defaulted = true;
+            return new(new Settings(), SettingsLoadStatus.Defaulted, ex.Message);
+        }
         var (settings, error) = Parse(_lastText);
         _defaulted = settings is null;
         return settings is null
